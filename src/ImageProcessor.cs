@@ -52,10 +52,11 @@ namespace LogonChanger
             using (var imageResized = ImageProcessor.resizeImage(image, targetDimension))
             {
                 startImage.Quality = q;
-                // Runs until two consecutive tries differ by at most one quality step. From 100
-                // and 0 the tries go 50, then 75 if 50 fits or 25 if not, about seven encodes in
-                // all.
-                while (Math.Abs(bestSizedImage.Quality - startImage.Quality) > 1)
+                // Runs until two consecutive tries differ by at most one quality step, and while
+                // both are too big once one has fitted, until s is encoded again. From 100 and 0
+                // the tries go 50, then 75 if 50 fits or 25 if not, about seven encodes in all.
+                while (Math.Abs(bestSizedImage.Quality - startImage.Quality) > 1 ||
+                       (bestSizedImage.Size > targetSizeBytes && startImage.Size > targetSizeBytes && s > 0))
                 {
                     // The first pass disposes the empty placeholder and keeps the unencoded
                     // quality-100 entry, whose Size is 0.
