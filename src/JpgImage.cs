@@ -36,7 +36,9 @@ namespace LogonChanger
             get
             {
                 // A new Image on each call. GDI+ needs the stream to stay open for its lifetime,
-                // so don't dispose this object while that Image is in use.
+                // so don't dispose this object while that Image is in use. Saving leaves the
+                // position at the end, so decoding starts from the beginning.
+                _Stream.Position = 0;
                 return System.Drawing.Image.FromStream(_Stream);
             }
         }
