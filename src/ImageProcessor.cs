@@ -30,6 +30,7 @@ namespace LogonChanger
         {
             Bitmap bmpImage = new Bitmap(img);
             Image result = bmpImage.Clone(cropArea, img.PixelFormat);
+            bmpImage.Dispose();
             return result;
         }
 
@@ -73,6 +74,7 @@ namespace LogonChanger
                     // Forces 24-bit colour so the size depends only on quality.
                     eParams.Param[1] = new EncoderParameter(System.Drawing.Imaging.Encoder.ColorDepth, 24L);
                     imageResized.Save(startImage.Stream, jpgEncoder, eParams);
+                    eParams.Dispose();
 
                     // is the file still to big?
                     if (startImage.Size > targetSizeBytes)
