@@ -18,12 +18,12 @@ namespace LogonChanger
             // The source is stretched to exactly this size, so a different aspect ratio distorts
             // it.
             Image b = new Bitmap(size.Width, size.Height);
-            using (Graphics g = Graphics.FromImage((System.Drawing.Image)b))
+            using (Graphics g = Graphics.FromImage(b))
             {
                 g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 g.DrawImage(imgToResize, 0, 0, size.Width, size.Height);
             }
-            return (System.Drawing.Image)b;
+            return b;
         }
 
         public static Image cropImage(Image img, System.Drawing.Rectangle cropArea)
